@@ -1,0 +1,28 @@
+namespace Common.Data
+{
+    /// <summary>
+    /// Enum wrapper class for subscription type.
+    /// </summary>
+    public enum SubscriptionType
+    {
+        /// <summary>
+        /// Subscription type none.
+        /// </summary>
+        None = 0,
+
+        /// <summary>
+        /// Trial subscription type.
+        /// </summary>
+        Trial = 1,
+
+        /// <summary>
+        /// Paid subscription type.
+        /// </summary>
+        Paid = 2,
+
+        /// <summary>
+        /// Expired subscription type.
+        /// </summary>
+        Expired = 3
+    }
+}
