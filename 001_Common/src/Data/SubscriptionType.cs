@@ -23,6 +23,26 @@ namespace Common.Data
         /// <summary>
         /// Expired subscription type.
         /// </summary>
-        Expired = 3
+        Expired = 3,
+
+        /// <summary>
+        /// Subscription type not known yet.
+        /// </summary>
+        Unknown = 4,
+
+        /// <summary>
+        /// Free subscription type.
+        /// </summary>
+        Free = 5,
+
+        /// <summary>
+        /// Standard subscription type.
+        /// </summary>
+        Standard = 6,
+
+        /// <summary>
+        /// Premium subscription type.
+        /// </summary>
+        Premium = 7
     }
 }
