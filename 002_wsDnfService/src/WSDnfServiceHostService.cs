@@ -1,7 +1,9 @@
 using System;
 using System.ServiceModel;
 using System.Net.Security;
+using Common;
 using Common.Contract;
+using wsDnfService.Services;
 
 namespace wsDnfService
 {
@@ -32,6 +34,7 @@ namespace wsDnfService
                 // Open failures from a fault or timeout are swallowed, which leaves the service
                 // running without a pipe.
                 mServiceHost.Open();
+                Logger.Debug("WSDnfServiceHostService", "Host open at net.pipe://localhost/webshield/wsdnfservice");
             }
             catch (CommunicationObjectFaultedException)
             { }

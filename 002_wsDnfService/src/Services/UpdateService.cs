@@ -29,7 +29,7 @@ namespace wsDnfService.Services
         private string BLOCKERS_TABLE_STR = "ws_dns_blockers";
         private string PHISHING_TABLE_STR = "ws_dns_phishing";
         private string PORNS_TABLE_STR = "ws_dns_porns";
-        private string mUrl = "https://api.threatfeed.example/api";
+        private string mUrl = Configuration.ApiUrl;
 
         public UpdateService(IAccountService accountService, ISettingsService settingsService, IJwtTokenService jwtTokenService, IStoreDatabaseService storeDatabaseService)
         {

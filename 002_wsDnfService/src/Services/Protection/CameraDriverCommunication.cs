@@ -3,6 +3,7 @@
 using System;
 using System.Runtime.InteropServices;
 using System.Threading;
+using Common;
 using Microsoft.Win32.SafeHandles;
 using wsDnfService.Native;
 using static wsDnfService.Native.CameraNative;
@@ -54,9 +55,9 @@ public class CameraDriverCommunication : IDisposable
 
             COMMAND_CODE commandCode;
             if (allowed)
-                commandCode = permanent ? COMMAND_CODE.SET_ALLOW : COMMAND_CODE.SET_ALLOW_TEMP;
+                commandCode = permanent ? COMMAND_CODE.ALLOW_PATH : COMMAND_CODE.ALLOW_PATH_TEMPORARILY;
             else
-                commandCode = permanent ? COMMAND_CODE.SET_BLOCK : COMMAND_CODE.SET_BLOCK_TEMP;
+                commandCode = permanent ? COMMAND_CODE.BLOCK_PATH : COMMAND_CODE.BLOCK_PATH_TEMPORARILY;
 
             var command = MakeUnmanagedCommandMessage(commandCode, processPath, out var commandSize);
             uint bytesRetured;
