@@ -4,11 +4,16 @@
 set -euo pipefail
 cd "$(dirname "$0")"
 
+# The native stand-ins (stubs/), copied beside the service by its build.
+mkdir -p stubs/bin
+gcc -shared -fPIC -O2 -Wall -o stubs/bin/libwsDnfEngine.so stubs/wsDnfEngine.c -lpthread
+gcc -shared -fPIC -O2 -Wall -o stubs/bin/libdnslib.so stubs/dnslib.c
+
 dotnet build wsDnf.sln -c Debug -nologo -v q
 
 packages=$(dotnet nuget locals global-packages -l | sed 's/^global-packages: //')
 set +e
-mono "$packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" tests/bin/Debug/net48/wsDnf.Tests.dll | tee /tmp/wsdnf-tests.log
+mono "$packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe" tests/bin/Debug/net48/wsDnf.Tests.dll -noshadow | tee /tmp/wsdnf-tests.log
 rc=${PIPESTATUS[0]}
 set -e
 summary=$(grep -E 'Total: [0-9]+' /tmp/wsdnf-tests.log | tail -1)
