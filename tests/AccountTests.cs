@@ -1,0 +1,62 @@
+using System.IO;
+using Common.Data;
+using wsDnfService;
+using wsDnfService.Services;
+using Xunit;
+
+namespace wsDnf.Tests
+{
+    /// <summary>
+    /// Account and threat updates through the hub, against the stand-in API.
+    /// </summary>
+    [Collection("service")]
+    public class AccountTests
+    {
+        private readonly ServiceFixture mFixture;
+
+        public AccountTests(ServiceFixture fixture)
+        {
+            mFixture = fixture;
+        }
+
+        [Fact]
+        public void ActivateSignsInAndTheRefusalReachesTheResultAndTheClient()
+        {
+            mFixture.Client.Clear();
+
+            var result = mFixture.Server.Activate("test@example.com", "secret").Result;
+
+            Assert.Equal((int)StatusCodes.ActivateFailed, result.StatusCode);
+            Assert.Equal("u-7", mFixture.Client.Next<AccountMetadata>().User.UserId);
+            Assert.Equal(result.Error, mFixture.Client.Next<ServiceResult>().Error);
+            Assert.Equal("u-7", mFixture.Server.GetAccountInfo().User.UserId);
+            Assert.Equal((int)StatusCodes.StartTrialFailed, mFixture.Server.StartTrial().Result.StatusCode);
+        }
+
+        [Fact]
+        public void AWrongPasswordIsRefused()
+        {
+            Assert.Equal((int)StatusCodes.AccountNotFound, mFixture.Server.Activate("test@example.com", "wrong").Result.StatusCode);
+        }
+
+        [Fact]
+        public void AnUpdateDownloadsTheListsStoresTheVersionAndReportsProgress()
+        {
+            var update = mFixture.Get<IUpdateService>();
+            mFixture.Server.Activate("test@example.com", "secret").Wait();
+            update.CheckThreatUpdate().Wait();
+            Assert.True(mFixture.Server.IsThreatUpdateAvailable());
+            mFixture.Client.Clear();
+
+            mFixture.Server.UpdateThreats();
+
+            Assert.NotNull(mFixture.Client.Next<ThreatUpdateEventChangedArgs>(e => e.Status == UpdateStatus.Started));
+            Assert.NotNull(mFixture.Client.Next<ThreatUpdateEventChangedArgs>(e => e.Status == UpdateStatus.InProgress));
+            Assert.NotNull(mFixture.Client.Next<ThreatUpdateEventChangedArgs>(e => e.Status == UpdateStatus.Completed));
+            Assert.True(mFixture.Get<IStoreDatabaseService>().IsPornDomain(new[] { "feed-listed.example" }));
+
+            update.CheckThreatUpdate().Wait();
+            Assert.False(mFixture.Server.IsThreatUpdateAvailable());
+        }
+    }
+}
