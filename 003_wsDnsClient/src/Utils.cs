@@ -4,7 +4,7 @@ namespace wsDnsClient
 {
     internal static class Utils
     {
-        public static TimeSpan GetTimeRemaining(ulong endTime)
+        public static TimeSpan GetTimeRemaining(this ulong endTime)
         {
             long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
             // A negative clock or an end time already reached both give zero, so the unsigned

@@ -308,7 +308,7 @@ namespace wsDnsClient.ViewModels
                     case SubscriptionType.Expired:
                         // Turns protection off and raises a toast on every refresh while expired,
                         // including after each completed account action.
-                        mSettingsService.SetSettings(Settings.IsWebShieldOn.ToString(), false);
+                        mSettingsService.SetSettings(Settings.protection_status.ToString(), false);
                         SubscriptionTypeMessage = "Your subscription has expired. Please renew to continue using all features";
                         ToastNotification.RaiseError("Web Shield", SubscriptionTypeMessage, 10);
                         break;
@@ -334,7 +334,7 @@ namespace wsDnsClient.ViewModels
                 // type.
                 if (!accountMetadata.IsDeviceActivated)
                 {
-                    mSettingsService.SetSettings(Settings.IsWebShieldOn.ToString(), false);
+                    mSettingsService.SetSettings(Settings.protection_status.ToString(), false);
                 }
 
                 // Re-applied after the account data may have changed the protection settings.

@@ -119,7 +119,7 @@ namespace wsDnsClient.ViewModels
             // The whole list is stored as one JSON string array under the BlacklistWebsites key,
             // e.g. ["a.com","b.org"].
             var blacklistWebsites = JsonConvert.SerializeObject(WebsiteList);
-            mSettingsService.SetSettings(Settings.BlacklistWebsites.ToString(), blacklistWebsites);
+            mSettingsService.SetSettings(Settings.blacklist_websites.ToString(), blacklistWebsites);
         }
         private void NewWebsiteCommandExecute(object args)
         {

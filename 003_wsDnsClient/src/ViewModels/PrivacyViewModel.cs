@@ -166,7 +166,7 @@ namespace wsDnsClient.ViewModels
         {
             // The bound toggle has already flipped AdsBlockStatus; the value returned by
             // SetSettings replaces it, so the UI shows the stored result.
-            AdsBlockStatus = mSettingsService.SetSettings(Settings.AdBlocking.ToString(), AdsBlockStatus);
+            AdsBlockStatus = mSettingsService.SetSettings(Settings.ads_blocker.ToString(), AdsBlockStatus);
         }
         private bool MicAccessCommandCanExecute()
         {
@@ -176,7 +176,7 @@ namespace wsDnsClient.ViewModels
         {
             // The stored microphone setting is written first, then the helper applies the
             // microphone state.
-            MicrophoneStatus = mSettingsService.SetSettings(Settings.Microphone.ToString(), MicrophoneStatus);
+            MicrophoneStatus = mSettingsService.SetSettings(Settings.microphone_status.ToString(), MicrophoneStatus);
             mMicrophoneServiceHelper.ChangeMicrophoneState();
         }
         private bool CameraAccessCommandCanExecute()
@@ -185,7 +185,7 @@ namespace wsDnsClient.ViewModels
         }
         private void CameraAccessCommandExecute(object args)
         {
-            CameraStatus = mSettingsService.SetSettings(Settings.Camera.ToString(), CameraStatus);
+            CameraStatus = mSettingsService.SetSettings(Settings.camera_status.ToString(), CameraStatus);
         }
         private bool PornWebsiteCommandCanExecute()
         {
@@ -193,7 +193,7 @@ namespace wsDnsClient.ViewModels
         }
         private void PornWebsiteCommandExecute(object args)
         {
-            PornographyStatus = mSettingsService.SetSettings(Settings.Porn.ToString(), PornographyStatus);
+            PornographyStatus = mSettingsService.SetSettings(Settings.pornography_status.ToString(), PornographyStatus);
         }
         private bool PhishingCommandCanExecute()
         {
@@ -201,7 +201,7 @@ namespace wsDnsClient.ViewModels
         }
         private void PhishingCommandExecute(object args)
         {
-            PhishingStatus = mSettingsService.SetSettings(Settings.Phishing.ToString(), PhishingStatus);
+            PhishingStatus = mSettingsService.SetSettings(Settings.phishing_status.ToString(), PhishingStatus);
         }
 
         private bool ManageWebsiteCommandCanExecute()

@@ -205,12 +205,12 @@ namespace wsDnsClient.ViewModels
                 }
                 // A null result reaches this line and throws; the catch below then reverts the
                 // toggle.
-                ToastNotification.RaiseError("Web Shield", $"{serviceResult.Error}");
+                ToastNotification.RaiseError("Web Shield", $"{serviceResult.Error}", 5);
                 ProtectionStatus = tempValue;
             }
             catch (Exception ex)
             {
-                ToastNotification.RaiseError("Web Shield", $"{ex.Message}");
+                ToastNotification.RaiseError("Web Shield", $"{ex.Message}", 5);
                 ProtectionStatus = tempValue;
             }
         }
@@ -229,7 +229,7 @@ namespace wsDnsClient.ViewModels
             }
             catch (Exception ex)
             {
-                ToastNotification.RaiseError("Web Shield", $"{ex.Message}");
+                ToastNotification.RaiseError("Web Shield", $"{ex.Message}", 5);
             }
         }
         private void RefreshRequestsCount()
@@ -243,13 +243,13 @@ namespace wsDnsClient.ViewModels
         {
             if (ProtectionStatus)
             {
-                ToastNotification.RaiseSuccess("Web Shield", "You are protected now");
+                ToastNotification.RaiseSuccess("Web Shield", "You are protected now", 5);
             }
             else
             {
                 // Shown after protection is successfully turned off; it uses the error toast
                 // style.
-                ToastNotification.RaiseError("Web Shield", "You are not protected. Turn on the protection for safe browsing");
+                ToastNotification.RaiseError("Web Shield", "You are not protected. Turn on the protection for safe browsing", 5);
             }
         }
 

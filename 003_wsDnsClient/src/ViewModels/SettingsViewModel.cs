@@ -118,12 +118,12 @@ namespace wsDnsClient.ViewModels
         {
             // The binding has already flipped the property; the service returns the value that
             // actually took effect, which reverts the checkbox when the server rejects it.
-            AutoStartOnStartup = mSettingsService.SetSettings(Settings.OptionsAutoStartOnStartup.ToString(), AutoStartOnStartup);
+            AutoStartOnStartup = mSettingsService.SetSettings(Settings.auto_start_at_startup.ToString(), AutoStartOnStartup);
         }
 
         private void HideOnCloseExecute(object obj)
         {
-            HideOnClose = mSettingsService.SetSettings(Settings.OptionsHideOnClose.ToString(), HideOnClose);
+            HideOnClose = mSettingsService.SetSettings(Settings.hide_on_close.ToString(), HideOnClose);
         }
 
         private void UpdateThreatsExecute(object obj)
@@ -140,13 +140,13 @@ namespace wsDnsClient.ViewModels
 
         private void Callback_ThreatUpdateProgressChanged(object sender, ThreatUpdateEventChangedArgs e)
         {
-            if (e.Status == UpdateStatus.Initiated)
+            if (e.Status == UpdateStatus.Started)
             {
                 Status = e.Progress + "%";
                 mUpdateInProgress = true;
             }
 
-            // Initiated is checked separately from the chain below, so that status sets the
+            // Started is checked separately from the chain below, so that status sets the
             // progress text and the busy flag without reaching the other branches.
             if (e.Status == UpdateStatus.Completed)
             {
@@ -160,7 +160,7 @@ namespace wsDnsClient.ViewModels
                 Status = e.Error;
                 mUpdateInProgress = false;
             }
-            else if (e.Status == UpdateStatus.Downloading)
+            else if (e.Status == UpdateStatus.InProgress)
             {
                 Status = e.Progress + "%";
             }
