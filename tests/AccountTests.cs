@@ -40,6 +40,25 @@ namespace wsDnf.Tests
         }
 
         [Fact]
+        public void AChangedPasswordSignsInAndTheOldOneNoLonger()
+        {
+            var server = mFixture.Server;
+            server.Activate("test@example.com", "secret").Wait();
+            Assert.NotEqual(0, server.ChangePassword("test@example.com", "wrong", "changed").Result.StatusCode);
+
+            Assert.Equal(0, server.ChangePassword("test@example.com", "secret", "changed").Result.StatusCode);
+            try
+            {
+                Assert.Equal((int)StatusCodes.AccountNotFound, server.Activate("test@example.com", "secret").Result.StatusCode);
+                Assert.Equal((int)StatusCodes.ActivateFailed, server.Activate("test@example.com", "changed").Result.StatusCode);
+            }
+            finally
+            {
+                server.ChangePassword("test@example.com", "changed", "secret").Wait();
+            }
+        }
+
+        [Fact]
         public void AnUpdateDownloadsTheListsStoresTheVersionAndReportsProgress()
         {
             var update = mFixture.Get<IUpdateService>();

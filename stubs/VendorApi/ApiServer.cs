@@ -25,7 +25,7 @@ namespace VendorApi
         private readonly HttpListener mListener = new HttpListener();
         private readonly List<JObject> mAccounts;
         private readonly string mListsFolder;
-        private readonly ConcurrentDictionary<string, JObject> mAccessTokens = new ConcurrentDictionary<string, JObject>();
+        private readonly ConcurrentDictionary<string, KeyValuePair<JObject, long>> mAccessTokens = new ConcurrentDictionary<string, KeyValuePair<JObject, long>>();
         private readonly ConcurrentDictionary<string, JObject> mRefreshTokens = new ConcurrentDictionary<string, JObject>();
 
         public ApiServer(int port, string accountsFile, string listsFolder)
@@ -165,7 +165,7 @@ namespace VendorApi
             {
                 return null;
             }
-            return (long)session["ExpiresAt"] > DateTimeOffset.UtcNow.ToUnixTimeSeconds() ? (JObject)session["Account"] : null;
+            return session.Value > DateTimeOffset.UtcNow.ToUnixTimeSeconds() ? session.Key : null;
         }
 
         private void ReplyToken(HttpListenerContext context, JObject account, string error)
@@ -182,7 +182,7 @@ namespace VendorApi
                 RefreshToken = Guid.NewGuid().ToString("N"),
                 ExpiresAt = DateTimeOffset.UtcNow.ToUnixTimeSeconds() + TokenLifetimeSeconds
             };
-            mAccessTokens[token.AccessToken] = new JObject { ["Account"] = account, ["ExpiresAt"] = token.ExpiresAt };
+            mAccessTokens[token.AccessToken] = new KeyValuePair<JObject, long>(account, token.ExpiresAt);
             mRefreshTokens[token.RefreshToken] = account;
             Reply(context, 200, new ApiResult { Data = token });
         }
