@@ -59,13 +59,7 @@ namespace Common.Utilities
         /// <returns>True when the driver is running.</returns>
         public static bool InstallCameraDriver(string name)
         {
-            var manager = OpenSCManager(null, null, SC_MANAGER_ALL_ACCESS);
-            if (manager == IntPtr.Zero)
-            {
-                return false;
-            }
-
-            try
+            return WithManager(manager =>
             {
                 var service = OpenService(manager, name, SERVICE_ALL_ACCESS);
                 if (service == IntPtr.Zero)
@@ -86,11 +80,7 @@ namespace Common.Utilities
                 {
                     CloseServiceHandle(service);
                 }
-            }
-            finally
-            {
-                CloseServiceHandle(manager);
-            }
+            });
         }
 
         /// <summary>
@@ -145,13 +135,7 @@ namespace Common.Utilities
 
         private static bool WithService(string name, Func<IntPtr, bool> action)
         {
-            var manager = OpenSCManager(null, null, SC_MANAGER_ALL_ACCESS);
-            if (manager == IntPtr.Zero)
-            {
-                return false;
-            }
-
-            try
+            return WithManager(manager =>
             {
                 var service = OpenService(manager, name, SERVICE_ALL_ACCESS);
                 if (service == IntPtr.Zero)
@@ -167,6 +151,20 @@ namespace Common.Utilities
                 {
                     CloseServiceHandle(service);
                 }
+            });
+        }
+
+        private static bool WithManager(Func<IntPtr, bool> action)
+        {
+            var manager = OpenSCManager(null, null, SC_MANAGER_ALL_ACCESS);
+            if (manager == IntPtr.Zero)
+            {
+                return false;
+            }
+
+            try
+            {
+                return action(manager);
             }
             finally
             {
