@@ -101,7 +101,7 @@ namespace wsDnfService
 
         public async Task<ServiceResult> StartTrial()
         {
-            var userId = mSettingsService.GetSettings().Account?.User?.UserId;
+            var userId = SignedInUserId();
             return Report(userId == null ? NotSignedIn() : await mAccountService.StartTrial(userId));
         }
 
@@ -116,13 +116,13 @@ namespace wsDnfService
                 return Report(login);
             }
 
-            var userId = mSettingsService.GetSettings().Account?.User?.UserId;
+            var userId = SignedInUserId();
             return Report(userId == null ? NotSignedIn() : await mAccountService.Activate(userId, email, password));
         }
 
         public async Task<ServiceResult> Deactivate()
         {
-            var userId = mSettingsService.GetSettings().Account?.User?.UserId;
+            var userId = SignedInUserId();
             return Report(userId == null ? NotSignedIn() : await mAccountService.Deactivate(userId));
         }
 
@@ -209,6 +209,14 @@ namespace wsDnfService
         {
             mWSDatabaseService.SaveCameraAccessEntry(Path.GetFileNameWithoutExtension(path), path);
             Notify(c => c.NotifyOnCameraAccess(new ProcessMetadata { Path = path }));
+        }
+
+        /// <summary>
+        /// The user id of the account kept by the last account update; null when none is signed in.
+        /// </summary>
+        private string SignedInUserId()
+        {
+            return mSettingsService.GetSettings().Account?.User?.UserId;
         }
 
         private static ServiceResult NotSignedIn()
