@@ -8,6 +8,7 @@ using System;
 using System.Diagnostics;
 using System.Drawing;
 using System.IO;
+using System.Reflection;
 using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Forms;
@@ -72,6 +73,7 @@ namespace wsDnsClient.ViewModels
             mMicrophoneServiceHelper = microphoneServiceHelper;
 
             CurrentViewModel = protectionViewModel;
+            VersionNumber = Assembly.GetExecutingAssembly().GetName().Version.ToString();
 
             ProtectionCommand = new CustomCommand(RedirectToProtectionView, null);
             PrivacyCommand = new CustomCommand(RedirectToPrivacyView, null);
