@@ -28,9 +28,28 @@ namespace wsDnf.Tests
 
             Assert.Equal((int)StatusCodes.ActivateFailed, result.StatusCode);
             Assert.Equal("u-7", mFixture.Client.Next<AccountMetadata>().User.UserId);
-            Assert.Equal(result.Error, mFixture.Client.Next<ServiceResult>().Error);
+            Assert.NotNull(mFixture.Client.Next<ServiceResult>(error => error.Error == result.Error));
             Assert.Equal("u-7", mFixture.Server.GetAccountInfo().User.UserId);
             Assert.Equal((int)StatusCodes.StartTrialFailed, mFixture.Server.StartTrial().Result.StatusCode);
+        }
+
+        [Fact]
+        public void ActivateReturnsWhileAClientIsBusyWithItsCallbackAndTheCallbacksKeepTheirOrder()
+        {
+            mFixture.Client.Clear();
+            mFixture.Client.AccountGate.Reset();
+            try
+            {
+                Assert.True(mFixture.Server.Activate("test@example.com", "secret").Wait(5000));
+            }
+            finally
+            {
+                mFixture.Client.AccountGate.Set();
+            }
+
+            // Next skips what comes before its match: an error ahead of the account would be lost.
+            Assert.NotNull(mFixture.Client.Next<AccountMetadata>());
+            Assert.NotNull(mFixture.Client.Next<ServiceResult>());
         }
 
         [Fact]

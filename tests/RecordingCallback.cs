@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Threading;
 using Common.Contract;
 using Common.Data;
 
@@ -14,7 +15,16 @@ namespace wsDnf.Tests
 
         public BlockingCollection<object> Received { get; } = new BlockingCollection<object>();
 
-        public void NotifyOnAccountStateChanged(AccountMetadata accountMetadata) => Record(accountMetadata);
+        /// <summary>
+        /// While reset, the account callback waits inside the call until it is set.
+        /// </summary>
+        public ManualResetEventSlim AccountGate { get; } = new ManualResetEventSlim(true);
+
+        public void NotifyOnAccountStateChanged(AccountMetadata accountMetadata)
+        {
+            AccountGate.Wait();
+            Record(accountMetadata);
+        }
 
         public void NotifyOnMicrophoneAcccess(ProcessMetadata data) => Record(data);
 

@@ -64,7 +64,7 @@ namespace wsDnf.Tests
 
             mFixture.Client.Clear();
             database.RefreshStatistics();
-            Assert.Equal(now.TotalRequestsCount, mFixture.Client.Next<StatisticsMetadata>().TotalRequestsCount);
+            Assert.NotNull(mFixture.Client.Next<StatisticsMetadata>(data => data.TotalRequestsCount == now.TotalRequestsCount));
         }
 
         [Fact]
@@ -89,7 +89,10 @@ namespace wsDnf.Tests
             Assert.True(hub.Connect(gone));
             mFixture.Client.Clear();
 
+            // Deliveries run in order: once the second reaches the client, the first has passed the gone one.
             mFixture.Get<IWSDatabaseService>().RefreshStatistics();
+            mFixture.Get<IWSDatabaseService>().RefreshStatistics();
+            Assert.NotNull(mFixture.Client.Next<StatisticsMetadata>());
             Assert.NotNull(mFixture.Client.Next<StatisticsMetadata>());
 
             gone.Fail = false;

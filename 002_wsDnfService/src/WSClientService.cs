@@ -26,6 +26,7 @@ namespace wsDnfService
         private readonly ICameraService mCameraService;
         private readonly DnsRequestHandler mDnsRequestHandler;
         private bool mCameraMonitoring;
+        private Task mDelivery = Task.CompletedTask;
 
         public WSClientService(ISettingsService settingsService, IWSDatabaseService wsDatabaseService, IAccountService accountService, IUpdateService updateService, ICameraService cameraService, DnsRequestHandler dnsRequestHandler)
         {
@@ -237,42 +238,43 @@ namespace wsDnfService
         }
 
         /// <summary>
-        /// Calls every client; one that fails or whose channel is no longer open is dropped. Inside
-        /// a WCF operation the calls go on another thread, since a call back to the caller from the
-        /// operation itself would wait on the operation.
+        /// Calls every client; one that fails or whose channel is no longer open is dropped. The
+        /// calls always go on another thread, chained so they keep the order they were raised in,
+        /// since a call back to a client from the thread of that client's own pending operation
+        /// would wait on the operation.
         /// </summary>
         private void Notify(Action<IWSDnfClientCallback> notify)
         {
-            if (OperationContext.Current != null)
-            {
-                Task.Run(() => Notify(notify));
-                return;
-            }
-
-            IWSDnfClientCallback[] clients;
             lock (mClients)
             {
-                clients = mClients.ToArray();
-            }
-
-            foreach (var client in clients)
-            {
-                try
+                mDelivery = mDelivery.ContinueWith(_ =>
                 {
-                    if (client is ICommunicationObject channel && channel.State != CommunicationState.Opened)
-                    {
-                        throw new CommunicationObjectAbortedException("The client is gone");
-                    }
-                    notify(client);
-                }
-                catch (Exception ex)
-                {
-                    Logger.Error("WSClientService", $"Client dropped: {ex.Message}");
+                    IWSDnfClientCallback[] clients;
                     lock (mClients)
                     {
-                        mClients.Remove(client);
+                        clients = mClients.ToArray();
                     }
-                }
+
+                    foreach (var client in clients)
+                    {
+                        try
+                        {
+                            if (client is ICommunicationObject channel && channel.State != CommunicationState.Opened)
+                            {
+                                throw new CommunicationObjectAbortedException("The client is gone");
+                            }
+                            notify(client);
+                        }
+                        catch (Exception ex)
+                        {
+                            Logger.Error("WSClientService", $"Client dropped: {ex.Message}");
+                            lock (mClients)
+                            {
+                                mClients.Remove(client);
+                            }
+                        }
+                    }
+                }, TaskScheduler.Default);
             }
         }
     }
