@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using Common.Data;
+using Microsoft.Win32;
 using wsDnfService;
 using Xunit;
 
@@ -38,6 +39,24 @@ namespace wsDnf.Tests
             // A name that is not a setting is refused and stores nothing.
             Assert.NotEqual(0, server.SetSettings("OptionsHideOnClose", true).StatusCode);
             Assert.False(server.GetSettings().HideOnClose);
+        }
+
+        [Fact]
+        public void StartWithWindowsWritesAndDeletesTheClientsRunValue()
+        {
+            const string run = @"HKEY_LOCAL_MACHINE\SOFTWARE\Microsoft\Windows\CurrentVersion\Run";
+            try
+            {
+                Assert.Equal(0, mFixture.Server.SetSettings(Settings.auto_start_at_startup.ToString(), true).StatusCode);
+                var client = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "wsDnsClient.exe");
+                Assert.Equal($"\"{client}\" -minimize", Registry.GetValue(run, "wsDnsClient", null));
+                Assert.True(mFixture.Server.GetSettings().AutoStartOnStartup);
+            }
+            finally
+            {
+                Assert.Equal(0, mFixture.Server.SetSettings(Settings.auto_start_at_startup.ToString(), false).StatusCode);
+            }
+            Assert.Null(Registry.GetValue(run, "wsDnsClient", null));
         }
 
         [Fact]

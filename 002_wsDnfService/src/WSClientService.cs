@@ -6,6 +6,7 @@ using System.Threading.Tasks;
 using Common;
 using Common.Contract;
 using Common.Data;
+using Microsoft.Win32;
 using wsDnfService.Services;
 using wsDnfService.Services.Protection;
 
@@ -143,8 +144,8 @@ namespace wsDnfService
         }
 
         /// <summary>
-        /// Stores one setting by its <see cref="Settings"/> name; protection and camera follow
-        /// theirs at once.
+        /// Stores one setting by its <see cref="Settings"/> name; protection, camera and start with
+        /// Windows follow theirs at once.
         /// </summary>
         public ServiceResult SetSettings(string name, object value)
         {
@@ -156,6 +157,11 @@ namespace wsDnfService
             if (setting == Settings.protection_status)
             {
                 return Convert.ToBoolean(value) ? StartProtection() : StopProtection();
+            }
+
+            if (setting == Settings.auto_start_at_startup && !SetAutoStart(Convert.ToBoolean(value)))
+            {
+                return new ServiceResult((int)StatusCodes.Error, "Start with Windows could not be changed");
             }
 
             mSettingsService.SetSetting(name, value);
@@ -203,6 +209,34 @@ namespace wsDnfService
                 {
                     mCameraService.StopMonitoring();
                 }
+            }
+        }
+
+        /// <summary>
+        /// Writes or deletes the client's value under the machine's Run key (the service runs as
+        /// LocalSystem; the client lies beside it); false when that failed.
+        /// </summary>
+        private static bool SetAutoStart(bool on)
+        {
+            try
+            {
+                using (var run = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Run"))
+                {
+                    if (on)
+                    {
+                        run.SetValue("wsDnsClient", $"\"{Path.Combine(Configuration.CurrentDirectory, "wsDnsClient.exe")}\" -minimize");
+                    }
+                    else
+                    {
+                        run.DeleteValue("wsDnsClient", false);
+                    }
+                }
+                return true;
+            }
+            catch (Exception ex)
+            {
+                Logger.Error("WSClientService", $"Start with Windows: {ex.Message}");
+                return false;
             }
         }
 
