@@ -272,43 +272,47 @@ namespace wsDnfService
         }
 
         /// <summary>
-        /// Calls every client; one that fails or whose channel is no longer open is dropped. The
-        /// calls always go on another thread, chained so they keep the order they were raised in,
-        /// since a call back to a client from the thread of that client's own pending operation
-        /// would wait on the operation.
+        /// Calls every client on another thread, chained so the calls keep the order they were
+        /// raised in, since a call back to a client from the thread of that client's own pending
+        /// operation would wait on the operation.
         /// </summary>
         private void Notify(Action<IWSDnfClientCallback> notify)
         {
             lock (mClients)
             {
-                mDelivery = mDelivery.ContinueWith(_ =>
+                mDelivery = mDelivery.ContinueWith(_ => Deliver(notify), TaskScheduler.Default);
+            }
+        }
+
+        /// <summary>
+        /// Calls every client; one that fails or whose channel is no longer open is dropped.
+        /// </summary>
+        private void Deliver(Action<IWSDnfClientCallback> notify)
+        {
+            IWSDnfClientCallback[] clients;
+            lock (mClients)
+            {
+                clients = mClients.ToArray();
+            }
+
+            foreach (var client in clients)
+            {
+                try
                 {
-                    IWSDnfClientCallback[] clients;
+                    if (client is ICommunicationObject channel && channel.State != CommunicationState.Opened)
+                    {
+                        throw new CommunicationObjectAbortedException("The client is gone");
+                    }
+                    notify(client);
+                }
+                catch (Exception ex)
+                {
+                    Logger.Error("WSClientService", $"Client dropped: {ex.Message}");
                     lock (mClients)
                     {
-                        clients = mClients.ToArray();
+                        mClients.Remove(client);
                     }
-
-                    foreach (var client in clients)
-                    {
-                        try
-                        {
-                            if (client is ICommunicationObject channel && channel.State != CommunicationState.Opened)
-                            {
-                                throw new CommunicationObjectAbortedException("The client is gone");
-                            }
-                            notify(client);
-                        }
-                        catch (Exception ex)
-                        {
-                            Logger.Error("WSClientService", $"Client dropped: {ex.Message}");
-                            lock (mClients)
-                            {
-                                mClients.Remove(client);
-                            }
-                        }
-                    }
-                }, TaskScheduler.Default);
+                }
             }
         }
     }
