@@ -8,6 +8,7 @@ cd "$(dirname "$0")"
 mkdir -p stubs/bin
 gcc -shared -fPIC -O2 -Wall -o stubs/bin/libwsDnfEngine.so stubs/wsDnfEngine.c -lpthread
 gcc -shared -fPIC -O2 -Wall -o stubs/bin/libdnslib.so stubs/dnslib.c
+gcc -shared -fPIC -O2 -Wall -o stubs/bin/libkernel32.so stubs/kernel32.c
 
 dotnet build wsDnf.sln -c Debug -nologo -v q
 

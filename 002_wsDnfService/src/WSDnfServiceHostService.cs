@@ -31,15 +31,16 @@ namespace wsDnfService
                 // On a fault the host is aborted and rebuilt, because a faulted ServiceHost cannot
                 // be reopened.
                 mServiceHost.Faulted += Faulted;
-                // Open failures from a fault or timeout are swallowed, which leaves the service
-                // running without a pipe.
+                // A failed open faults the host, which Faulted rebuilds; when no rebuilt host is
+                // open the failure reaches the caller, so the start fails instead of running on
+                // without a pipe.
                 mServiceHost.Open();
                 Logger.Debug("WSDnfServiceHostService", "Host open at net.pipe://localhost/webshield/wsdnfservice");
             }
             catch (CommunicationObjectFaultedException)
-            { }
+            { if (mServiceHost.State != CommunicationState.Opened) throw; }
             catch (TimeoutException)
-            { }
+            { if (mServiceHost.State != CommunicationState.Opened) throw; }
         }
 
         public void Stop()

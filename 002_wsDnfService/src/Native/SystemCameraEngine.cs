@@ -309,12 +309,12 @@ namespace wsDnfService.Native
 
 		public void Disable()
 		{
-			ChangeCameraState(false);
+			ChangeCameraState(true);
 		}
 
 		public void Enable()
 		{
-			ChangeCameraState(true);
+			ChangeCameraState(false);
 		}
 
 		/// <summary>
@@ -387,6 +387,7 @@ namespace wsDnfService.Native
 					}
 					MemberIndex++;
 				}
+				SetupDiDestroyDeviceInfoList(DeviceInfoSet);
 			}
 			return WebcamlistToReturn;
 		}

@@ -8,7 +8,7 @@ namespace wsDnfService.Native
         /// <summary>
         /// Copies count bytes from src to dest; both must span at least count bytes.
         /// </summary>
-        [DllImportAttribute("kernel32.dll", EntryPoint = "CopyMemory")]
+        [DllImportAttribute("kernel32", EntryPoint = "RtlMoveMemory")]
         public static extern void CopyMemory(IntPtr dest, IntPtr src, uint count);
     }
 }

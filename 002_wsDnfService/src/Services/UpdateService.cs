@@ -100,6 +100,7 @@ namespace wsDnfService.Services
                     }
 
                     bool syncDatabase = false;
+                    bool downloadFailed = false;
                     // Starts at 1 and adds 33 per list downloaded, so all three lists give 1 + 3 *
                     // 33 = 100.
                     int downloadProgress = 1;
@@ -128,6 +129,7 @@ namespace wsDnfService.Services
                                     // A failed file is logged and the loop goes on with the other
                                     // lists, without adding to progress.
                                     Logger.Error(ex.Message);
+                                    downloadFailed = true;
                                 }
                             }
 
@@ -135,16 +137,18 @@ namespace wsDnfService.Services
                         });
                     }
 
-                    // The version is stored only after at least one list downloaded, so a run
-                    // where all downloads fail is offered again.
+                    // The definitions reload once any list downloaded; the version is stored only
+                    // when no list failed, so a run with a failed download is offered again and
+                    // reported as failed.
                     if (syncDatabase)
                     {
                         mStoreDatabaseService.LoadDefinitions();
 
-                        mSettingsService.SetSetting("current_threat_version", responseMetadata.Version);
+                        if (!downloadFailed)
+                            mSettingsService.SetSetting("current_threat_version", responseMetadata.Version);
                     }
 
-                    ThreatUpdateEventChanged?.Invoke(this, ThreatUpdateEventChangedArgs.Completed());
+                    ThreatUpdateEventChanged?.Invoke(this, downloadFailed ? ThreatUpdateEventChangedArgs.Failed("Failed to download the threat lists") : ThreatUpdateEventChangedArgs.Completed());
                 }
                 catch (Exception ex)
                 {

@@ -203,9 +203,10 @@ public class CameraDriverCommunication : IDisposable
                 try
                 {
                     dwError = FilterGetMessage(mFilterPort, bufHeader, headerSize, ov);
-                    // An overlapped FilterGetMessage normally returns pending; any other result,
-                    // success included, ends this call with false.
-                    if (dwError != 0x800703E5) return false; // HRESULT_FROM_WIN32(ERROR_IO_PENDING)
+                    // An overlapped FilterGetMessage returns pending, or success when a message was
+                    // already queued; both signal the event once the read is done. Any other result
+                    // ends this call with false.
+                    if (dwError != 0x800703E5 && dwError != 0) return false; // HRESULT_FROM_WIN32(ERROR_IO_PENDING)
 
                     {
                         var waitHandles = new WaitHandle[] { abortEvent, notificationEvent };
@@ -217,9 +218,10 @@ public class CameraDriverCommunication : IDisposable
                         // 1, notificationEvent
                         if (handle == 0)
                         {
-                            // Cancels the pending read before the finally block frees the buffers
-                            // it was given.
+                            // Cancels the pending read and waits until it is done before the
+                            // finally block frees the buffers it was given.
                             CancelIo(mFilterPort);
+                            notificationEvent.WaitOne();
                             return false;
                         }
                     }
