@@ -27,13 +27,15 @@ namespace wsDnsClient.Channel
 
         /// <summary>
         /// A channel that is Faulted, Closed or not yet opened is replaced by a fresh one instead
-        /// of reopened, since a faulted WCF channel cannot be reused; the old factory is not closed
-        /// here.
+        /// of reopened, since a faulted WCF channel cannot be reused; the old channel and factory
+        /// are aborted first, so their pipe resources do not pile up.
         /// </summary>
         private void ValidateChannel()
         {
             if (((ICommunicationObject)mWSDnfServerProxy).State != CommunicationState.Opened)
             {
+                ((ICommunicationObject)mWSDnfServerProxy).Abort();
+                mChannel.Abort();
                 CreateChannel();
             }
         }

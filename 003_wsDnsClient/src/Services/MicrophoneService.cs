@@ -56,6 +56,7 @@ namespace wsDnsClient.Services
                 notificationClient = new MyIMMNotificationClient();
                 notificationClient.OnDeviceAddedEvent += OnDeviceAdded;
                 notificationClient.OnDeviceRemovedEvent += OnDeviceRemoved;
+                notificationClient.OnDeviceStateChangedEvent += OnDeviceStateChanged;
                 deviceEnumerator = new MMDeviceEnumerator();
                 deviceEnumerator.RegisterEndpointNotificationCallback(notificationClient);
                 // Set right after registering so the catch knows whether there is a callback to
@@ -99,20 +100,32 @@ namespace wsDnsClient.Services
                 // Unsubscribe from event emitter to things don't happen after stopping
                 notificationClient.OnDeviceAddedEvent -= OnDeviceAdded;
                 notificationClient.OnDeviceRemovedEvent -= OnDeviceRemoved;
+                notificationClient.OnDeviceStateChangedEvent -= OnDeviceStateChanged;
 
                 // Unregister as last step to avoid losing references associated with events
                 deviceEnumerator.UnregisterEndpointNotificationCallback(notificationClient);
 
-                // Cleanup all session handlers and monitored devices
-                for (int i = 0; i < audioSessionEventHandlers.Count(); i++)
+                // Cleanup all monitored devices first, which ends their session-created
+                // notifications, then all session handlers. Session callbacks add and remove
+                // handlers on other threads, so the list is taken and cleared under its lock.
+                foreach (MMDevice device in monitoredDevices.Values)
                 {
-                    MyAudioSessionEventsHandler session = audioSessionEventHandlers[i];
+                    device.Dispose();
+                }
+                List<MyAudioSessionEventsHandler> handlers;
+                lock (audioSessionEventHandlers)
+                {
+                    handlers = audioSessionEventHandlers.ToList();
+                    audioSessionEventHandlers.Clear();
+                }
+                for (int i = 0; i < handlers.Count(); i++)
+                {
+                    MyAudioSessionEventsHandler session = handlers[i];
                     session.OnSessionActive -= OnSessionActived;
                     session.OnSessionInactive -= OnSessionDeactivated;
                     session.OnSessionHandlerDisposing -= OnSessionDisposing;
                     session.Dispose();
                 }
-                audioSessionEventHandlers.Clear();
                 monitoredDevices.Clear();
 
                 // Cleanup
@@ -172,7 +185,10 @@ namespace wsDnsClient.Services
                     eventHandler.OnSessionHandlerDisposing += OnSessionDisposing;
 
                     // Keep track of session handlers to be appropriately cleaned up
-                    audioSessionEventHandlers.Add(eventHandler);
+                    lock (audioSessionEventHandlers)
+                    {
+                        audioSessionEventHandlers.Add(eventHandler);
+                    }
 
                     // Ignore any session state change events that don't encompass it actually
                     // being active on device add
@@ -192,8 +208,24 @@ namespace wsDnsClient.Services
         // Clean up things if unplugged
         private void OnDeviceRemoved(string deviceId)
         {
-            // It is already removed by the time this emits
+            // It is already removed by the time this emits; disposing its object ends its
+            // session-created notification
+            if (monitoredDevices.TryGetValue(deviceId, out MMDevice device))
+            {
+                device.Dispose();
+            }
             monitoredDevices.Remove(deviceId);
+        }
+
+        // The device object from before a state change reports no more sessions, so it is
+        // released, and a device that is active again is set up anew
+        private void OnDeviceStateChanged(string deviceId, DeviceState newState)
+        {
+            OnDeviceRemoved(deviceId);
+            if (newState == DeviceState.Active)
+            {
+                OnDeviceAdded(deviceId);
+            }
         }
 
         // Setup new session monitors
@@ -209,7 +241,10 @@ namespace wsDnsClient.Services
             eventHandler.OnSessionHandlerDisposing += OnSessionDisposing;
 
             // Keep track of session handlers to be appropriately cleaned up
-            audioSessionEventHandlers.Add(eventHandler);
+            lock (audioSessionEventHandlers)
+            {
+                audioSessionEventHandlers.Add(eventHandler);
+            }
 
             // Ignore any session state change events that don't encompass it actually
             // being active on a session create
@@ -274,7 +309,10 @@ namespace wsDnsClient.Services
         {
             // Keeps the list limited to live handlers; Stop detaches this first so its own loop is
             // not disturbed.
-            audioSessionEventHandlers.Remove(sessionHandler);
+            lock (audioSessionEventHandlers)
+            {
+                audioSessionEventHandlers.Remove(sessionHandler);
+            }
         }
 
         public void Dispose()

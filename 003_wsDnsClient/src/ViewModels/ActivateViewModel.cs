@@ -5,7 +5,7 @@ using wsDnsClient.Services;
 namespace wsDnsClient.ViewModels
 {
     /// <summary>
-    /// Backs the activation dialog. Result turns true whenever the account service reports a
+    /// Backs the activation dialog. Result turns true when the account service first reports a
     /// completed action, which signals that the dialog can close.
     /// </summary>
     public class ActivateViewModel : BaseViewModel
@@ -20,14 +20,15 @@ namespace wsDnsClient.ViewModels
             this.ActivateCommand = new CustomCommand(this.ActivateCommandExecute, this.ActivateCommandCanExecute);
             this.PasswordChangedCommand = new CustomCommand(this.PasswordChangedCommandExecute);
             this.mAccountService = accountService;
-            // Each transient instance subscribes to the singleton service and never unsubscribes,
-            // so earlier dialogs' handlers stay attached.
+            // Each transient instance subscribes to the singleton service and unsubscribes once an
+            // action completes, so earlier dialogs' handlers do not stay attached.
             this.mAccountService.NotifyOnActionCompleted += this.MAccountService_NotifyOnActionCompleted;
 
         }
 
         private void MAccountService_NotifyOnActionCompleted(object sender, EventArgs e)
         {
+            this.mAccountService.NotifyOnActionCompleted -= this.MAccountService_NotifyOnActionCompleted;
             this.Result = true;
         }
 

@@ -1,8 +1,10 @@
 using Common.Contract;
 using Common.Data;
+using System;
 using System.Collections.ObjectModel;
 using System.Windows.Input;
 using wsDnsClient.Services;
+using wsDnsClient.UI;
 
 namespace wsDnsClient.ViewModels
 {
@@ -66,7 +68,10 @@ namespace wsDnsClient.ViewModels
                     ThreatHistoryCollection.Add(e);
                 });
             }
-            catch { }
+            catch (Exception ex)
+            {
+                ToastNotification.RaiseError("Web Shield", $"{ex.Message}", 5);
+            }
         }
     }
 }

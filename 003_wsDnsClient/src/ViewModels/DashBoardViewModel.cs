@@ -168,6 +168,8 @@ namespace wsDnsClient.ViewModels
             try
             {
                 mTrayIcon = new NotifyIcon();
+                // Disposed when the application exits, so no icon is left in the notification area.
+                Application.Current.Exit += (s, e) => mTrayIcon.Dispose();
                 mTrayIcon.Text = "Web Shield";
                 var iconStream = Application.GetResourceStream(new Uri("pack://application:,,,/logo.ico")).Stream;
                 mTrayIcon.Icon = new Icon(iconStream);
@@ -414,7 +416,11 @@ namespace wsDnsClient.ViewModels
             {
                 Application.Current.Dispatcher.Invoke(() =>
                 {
-                    ToastNotification.RaiseError("Microphone Protection", $"Process '{Process.GetProcessById((int)processId).ProcessName}.exe' is accessing your microphone.", 600);
+                    // A process that has already exited is named by the path the service read.
+                    string processName;
+                    try { processName = $"{Process.GetProcessById((int)processId).ProcessName}.exe"; }
+                    catch { processName = Path.GetFileName(processPath); }
+                    ToastNotification.RaiseError("Microphone Protection", $"Process '{processName}' is accessing your microphone.", 600);
                 });
             });
         }

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.Windows.Input;
@@ -5,6 +6,7 @@ using Common.Data;
 using Newtonsoft.Json;
 using wsDnsClient.Channel;
 using wsDnsClient.Services;
+using wsDnsClient.UI;
 
 namespace wsDnsClient.ViewModels
 {
@@ -16,6 +18,7 @@ namespace wsDnsClient.ViewModels
     {
         #region Properties
         private string mWebsiteName;
+        private bool mIsLoaded;
         private ObservableCollection<string> mWebsiteList;
         /// <summary>
         /// Gets or sets a list of websites which are blacklisted
@@ -100,10 +103,13 @@ namespace wsDnsClient.ViewModels
                 // Reloads from settings on every load, discarding unsaved adds and removes; a null
                 // settings object or list leaves the list empty.
                 settings?.BlacklistWebsites?.ForEach(website => WebsiteList.Add(website));
+                mIsLoaded = true;
             }
-            catch
+            catch (Exception ex)
             {
-                // no-op
+                // A list that did not load cannot be saved, so it never overwrites the stored one.
+                mIsLoaded = false;
+                ToastNotification.RaiseError("Web Shield", $"{ex.Message}", 5);
             }
         }
         private void CancelCommandExecute(object obj)
@@ -112,7 +118,7 @@ namespace wsDnsClient.ViewModels
         }
         private bool SaveCommandCanExecute()
         {
-            return true;
+            return mIsLoaded;
         }
         private void SaveCommandExecute(object obj)
         {
