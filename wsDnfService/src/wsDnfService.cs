@@ -79,7 +79,7 @@ namespace wsDnfService
             if (mContainer.GetService<ISettingsService>().GetSettingBool(Settings.protection_status.ToString()))
             {
                 var result = clientService.StartProtection();
-                Logger.Debug("wsDnfService", $"Protection resumed: {(result.StatusCode == 0 ? "on" : result.Error)}");
+                Logger.Debug("wsDnfService", $"Protection resumed: {(result.StatusCode == (int)StatusCodes.Success ? "on" : result.Error)}");
             }
             Logger.Debug("wsDnfService", "Service started");
         }

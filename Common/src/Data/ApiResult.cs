@@ -51,9 +51,7 @@ namespace Common.Data
         /// <returns>API result.</returns>
         public static ApiResult Failed(string message)
         {
-            // Passes -1, which equals StatusCodes.Error, so it matches the single-argument error
-            // constructor.
-            return new ApiResult(-1, message);
+            return new ApiResult((int)StatusCodes.Error, message);
         }
 
         /// <summary>

@@ -11,10 +11,10 @@ namespace wsDnfService.Data
         public nint ResolvedBuffer { get; }
         public string[] Domains { get; }
 
-        public PacketMetadata(bool isTcp, string[] domain, nint buffer)
+        public PacketMetadata(bool isTcp, string[] domains, nint buffer)
         {
             this.IsTcp = isTcp;
-            this.Domains = domain;
+            this.Domains = domains;
             this.ResolvedBuffer = buffer;
         }
     }

@@ -3,7 +3,7 @@ using System;
 using System.Runtime.InteropServices;
 using wsDnfService.Services.Protection;
 using uint32_t = System.UInt32;
-using ulong64u = System.UInt64;
+using uint64_t = System.UInt64;
 
 
 namespace wsDnfService.Native
@@ -21,7 +21,7 @@ namespace wsDnfService.Native
             /// <summary>
             /// The message id pairs a reply with the message it answers.
             /// </summary>
-            public ulong64u messageId; // filled in by caller.
+            public uint64_t messageId; // filled in by caller.
         }
 
         internal struct PE_NOTIFICATION
@@ -43,7 +43,7 @@ namespace wsDnfService.Native
         public struct FILTER_REPLY_HEADER
         {
             public uint32_t Status;
-            public ulong64u MessageId;
+            public uint64_t MessageId;
         }
 
         /// <summary>

@@ -324,12 +324,12 @@ namespace wsDnfService.Native
 		{
 			try
 			{
-				List<KeyValuePair<string, string>> WebcamlistToReturn = ReturnDevices(ref GUID_Camera_Device);
-				for (int i = 0; i < WebcamlistToReturn.Count; i++)
+				List<KeyValuePair<string, string>> cameras = ReturnDevices(ref GUID_Camera_Device);
+				for (int i = 0; i < cameras.Count; i++)
 				{
 					// The lambda runs inside this call, so it reads the current i. Matching is a
 					// substring test against the upper-cased instance ID.
-					ToggleDeviceEnabledStatusByInstanceID((n) => n.ToUpperInvariant().Contains(WebcamlistToReturn[i].Value), disable);
+					ToggleDeviceEnabledStatusByInstanceID((n) => n.ToUpperInvariant().Contains(cameras[i].Value), disable);
 				}
 			}
 			catch { }

@@ -20,7 +20,7 @@ namespace wsDnfService.Services
         private readonly ISettingsService mSettingsService;
         private readonly IJwtTokenService mJwtTokenService;
         private readonly IStoreDatabaseService mStoreDatabaseService;
-        public event EventHandler<Common.Data.ThreatUpdateEventChangedArgs> ThreatUpdateEventChanged;
+        public event EventHandler<ThreatUpdateEventChangedArgs> ThreatUpdateEventChanged;
 
         /// <summary>
         /// These strings must match the Type values in the payload metadata; any other type is
@@ -84,7 +84,7 @@ namespace wsDnfService.Services
 
                     if (!await mAccountService.RefreshTokenIfNeeded())
                     {
-                        Logger.Error($"UpdateThreats(): Access token is NULL");
+                        Logger.Error("UpdateThreats(): Access token is NULL");
                         ThreatUpdateEventChanged?.Invoke(this, ThreatUpdateEventChangedArgs.Failed("Access token is NULL"));
                         return;
                     }
@@ -167,7 +167,7 @@ namespace wsDnfService.Services
             {
                 if (!await mAccountService.RefreshTokenIfNeeded())
                 {
-                    Logger.Error($"Error while checking threats update. Access token is NULL");
+                    Logger.Error("Error while checking threats update. Access token is NULL");
                     return;
                 }
 
@@ -177,9 +177,8 @@ namespace wsDnfService.Services
                 {
                     var response = await webClient.ExecuteRequest(System.Net.Http.HttpMethod.Get, "/update/threat-metadata/check", jwtMetadata.AccessToken);
 
-                    // StatusCode 0 is the success value here; any other response leaves the cached
-                    // payload unchanged.
-                    if (response?.StatusCode == 0)
+                    // Any response but a success leaves the cached payload unchanged.
+                    if (response?.StatusCode == (int)StatusCodes.Success)
                     {
                         var responseMetadata = JsonConvert.DeserializeObject<ThreatUpdatePayload>(response.Data?.ToString());
                         mSettingsService.SetSetting("threat_update_payload", JsonConvert.SerializeObject(responseMetadata));

@@ -47,7 +47,7 @@ namespace wsDnfService.Services
 
                 // Stops the timer while a cycle runs so that a slow cycle never overlaps the next;
                 // the finally block rearms it.
-                threadTasksTimer?.Change(-1, -1);
+                threadTasksTimer?.Change(Timeout.Infinite, Timeout.Infinite);
 
                 // The account is updated on the first two cycles and then every 12 cycles, which
                 // is once an hour at five minutes per cycle.

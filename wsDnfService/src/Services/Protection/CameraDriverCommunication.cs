@@ -60,8 +60,8 @@ public class CameraDriverCommunication : IDisposable
                 commandCode = permanent ? COMMAND_CODE.BLOCK_PATH : COMMAND_CODE.BLOCK_PATH_TEMPORARILY;
 
             var command = MakeUnmanagedCommandMessage(commandCode, processPath, out var commandSize);
-            uint bytesRetured;
-            var hresult = FilterSendMessage(mFilterPort, command, commandSize, IntPtr.Zero, 0, out bytesRetured);
+            uint bytesReturned;
+            var hresult = FilterSendMessage(mFilterPort, command, commandSize, IntPtr.Zero, 0, out bytesReturned);
             // FilterSendMessage returns after the driver takes the message and no reply buffer is
             // asked for, so the buffer can be freed here.
             FreeUnmanagedCommandMessage(command);
@@ -83,8 +83,8 @@ public class CameraDriverCommunication : IDisposable
                 return false;
 
             var command = MakeUnmanagedCommandMessage(COMMAND_CODE.FORGET_PATH, processPath, out var commandSize);
-            uint bytesRetured;
-            var hresult = FilterSendMessage(mFilterPort, command, commandSize, IntPtr.Zero, 0, out bytesRetured);
+            uint bytesReturned;
+            var hresult = FilterSendMessage(mFilterPort, command, commandSize, IntPtr.Zero, 0, out bytesReturned);
             FreeUnmanagedCommandMessage(command);
             return hresult == 0;
         }
@@ -103,8 +103,8 @@ public class CameraDriverCommunication : IDisposable
                 return false;
 
             var command = MakeUnmanagedCommandMessage(COMMAND_CODE.FORGET_ALL_PATHS, null, out var commandSize);
-            uint bytesRetured;
-            var hresult = FilterSendMessage(mFilterPort, command, commandSize, IntPtr.Zero, 0, out bytesRetured);
+            uint bytesReturned;
+            var hresult = FilterSendMessage(mFilterPort, command, commandSize, IntPtr.Zero, 0, out bytesReturned);
             FreeUnmanagedCommandMessage(command);
             return hresult == 0;
         }
@@ -123,8 +123,8 @@ public class CameraDriverCommunication : IDisposable
                 return false;
 
             var command = MakeUnmanagedCommandMessage(COMMAND_CODE.ALLOW_UNKNOWN, null, out var commandSize);
-            uint bytesRetured;
-            var hresult = FilterSendMessage(mFilterPort, command, commandSize, IntPtr.Zero, 0, out bytesRetured);
+            uint bytesReturned;
+            var hresult = FilterSendMessage(mFilterPort, command, commandSize, IntPtr.Zero, 0, out bytesReturned);
             FreeUnmanagedCommandMessage(command);
             return hresult == 0;
         }
@@ -143,8 +143,8 @@ public class CameraDriverCommunication : IDisposable
                 return false;
 
             var command = MakeUnmanagedCommandMessage(COMMAND_CODE.BLOCK_UNKNOWN, null, out var commandSize);
-            uint bytesRetured;
-            var hresult = FilterSendMessage(mFilterPort, command, commandSize, IntPtr.Zero, 0, out bytesRetured);
+            uint bytesReturned;
+            var hresult = FilterSendMessage(mFilterPort, command, commandSize, IntPtr.Zero, 0, out bytesReturned);
             FreeUnmanagedCommandMessage(command);
             return hresult == 0;
         }
@@ -160,12 +160,12 @@ public class CameraDriverCommunication : IDisposable
     {
         // Runs until WaitForCommand returns false, so one failed read stops monitoring for good.
         while (true)
-            if (WaitForCommand(out var processPath, out var ac, abortEvent))
+            if (WaitForCommand(out var processPath, out var accessRule, abortEvent))
             {
                 // IMAGE_FORMAT notifications are dropped and never reach OnCameraAccess.
-                if (ac == ACCESS_TYPE.IMAGE_FORMAT)
+                if (accessRule == ACCESS_TYPE.IMAGE_FORMAT)
                     continue;
-                Logger.Debug("MonitorCameraAccess", $"Process: {processPath}, Access type: {ac}");
+                Logger.Debug("MonitorCameraAccess", $"Process: {processPath}, Access type: {accessRule}");
                 OnCameraAccess?.Invoke(processPath);
             }
             else
@@ -193,8 +193,8 @@ public class CameraDriverCommunication : IDisposable
                 // The first buffer fits one header plus one PE_NOTIFICATION; longer messages take
                 // the resize path below.
                 var headerSize = Marshal.SizeOf(typeof(FILTER_MESSAGE_HEADER));
-                var pvNotification = Marshal.SizeOf(typeof(PE_NOTIFICATION));
-                headerSize += pvNotification;
+                var notificationSize = Marshal.SizeOf(typeof(PE_NOTIFICATION));
+                headerSize += notificationSize;
                 var bufHeader = Marshal.AllocHGlobal(headerSize);
                 var ov = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(NativeOverlapped)));
 
