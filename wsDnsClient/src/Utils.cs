@@ -14,9 +14,7 @@ namespace wsDnsClient
                 return TimeSpan.Zero;
             }
 
-            TimeSpan remainingSpan = TimeSpan.FromSeconds(endTime - (ulong)now);
-
-            return remainingSpan;
+            return TimeSpan.FromSeconds(endTime - (ulong)now);
         }
 
         public static string ToDisplayText(this TimeSpan timeSpan)

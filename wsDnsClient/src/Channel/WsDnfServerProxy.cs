@@ -15,7 +15,7 @@ namespace wsDnsClient.Channel
     public class WsDnfServerProxy : IWSDnfServer
     {
         WSDnfClientCallback mCallback;
-        ChannelFactory<IWSDnfServer> mChannel;
+        ChannelFactory<IWSDnfServer> mChannelFactory;
         IWSDnfServer mWSDnfServerProxy;
         string COMMUNICATION_ERROR = "An error occurred while performing this operation. Restart web shield service and try again.";
 
@@ -35,7 +35,7 @@ namespace wsDnsClient.Channel
             if (((ICommunicationObject)mWSDnfServerProxy).State != CommunicationState.Opened)
             {
                 ((ICommunicationObject)mWSDnfServerProxy).Abort();
-                mChannel.Abort();
+                mChannelFactory.Abort();
                 CreateChannel();
             }
         }
@@ -46,10 +46,10 @@ namespace wsDnsClient.Channel
             {
                 // The callback object is wrapped in the InstanceContext so server notifications
                 // reach the same WSDnfClientCallback across every recreated channel.
-                mChannel = new DuplexChannelFactory<IWSDnfServer>(new InstanceContext(mCallback), new NetNamedPipeBinding(),
+                mChannelFactory = new DuplexChannelFactory<IWSDnfServer>(new InstanceContext(mCallback), new NetNamedPipeBinding(),
                          new EndpointAddress("net.pipe://localhost/webshield/wsdnfservice"));
 
-                mWSDnfServerProxy = mChannel.CreateChannel();
+                mWSDnfServerProxy = mChannelFactory.CreateChannel();
             }
             catch
             {

@@ -1,4 +1,5 @@
 using Common.Contract;
+using Common.Data;
 using System;
 using System.Threading.Tasks;
 using wsDnsClient.UI;
@@ -25,9 +26,9 @@ namespace wsDnsClient.Services
             try
             {
                 var result = await mWSDnfServer.StartTrial();
-                // StatusCode 0 means success; only then do listeners get NotifyOnActionCompleted,
-                // so they can refresh account state.
-                if (result != null && result.StatusCode == 0)
+                // Only on success do listeners get NotifyOnActionCompleted, so they can refresh
+                // account state.
+                if (result != null && result.StatusCode == (int)StatusCodes.Success)
                 {
                     ToastNotification.RaiseSuccess("Web Shield", "Your trial has been started successfully. Buy product after trial is over for uninterupted service.", 5);
                     NotifyOnActionCompleted?.Invoke(this, new EventArgs());
@@ -51,7 +52,7 @@ namespace wsDnsClient.Services
             try
             {
                 var result = await mWSDnfServer.ChangePassword(email, password, newPassword);
-                if (result != null && result.StatusCode == 0)
+                if (result != null && result.StatusCode == (int)StatusCodes.Success)
                 {
                     ToastNotification.RaiseSuccess("Web Shield", "Your password has been changed successfully.", 5);
                     NotifyOnActionCompleted?.Invoke(this, new EventArgs());
@@ -71,7 +72,7 @@ namespace wsDnsClient.Services
             try
             {
                 var result = await mWSDnfServer.Activate(email, password);
-                if (result != null && result.StatusCode == 0)
+                if (result != null && result.StatusCode == (int)StatusCodes.Success)
                 {
                     ToastNotification.RaiseSuccess("Web Shield", "Your device is activated now.", 5);
                     NotifyOnActionCompleted?.Invoke(this, new EventArgs());
@@ -91,7 +92,7 @@ namespace wsDnsClient.Services
             try
             {
                 var result = await mWSDnfServer.Deactivate();
-                if (result != null && result.StatusCode == 0)
+                if (result != null && result.StatusCode == (int)StatusCodes.Success)
                 {
                     ToastNotification.RaiseSuccess("Web Shield", "Device has been deactivated successfully.", 5);
                     NotifyOnActionCompleted?.Invoke(this, new EventArgs());

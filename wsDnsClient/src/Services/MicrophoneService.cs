@@ -118,10 +118,10 @@ namespace wsDnsClient.Services
                     handlers = audioSessionEventHandlers.ToList();
                     audioSessionEventHandlers.Clear();
                 }
-                for (int i = 0; i < handlers.Count(); i++)
+                for (int i = 0; i < handlers.Count; i++)
                 {
                     MyAudioSessionEventsHandler session = handlers[i];
-                    session.OnSessionActive -= OnSessionActived;
+                    session.OnSessionActive -= OnSessionActivated;
                     session.OnSessionInactive -= OnSessionDeactivated;
                     session.OnSessionHandlerDisposing -= OnSessionDisposing;
                     session.Dispose();
@@ -180,7 +180,7 @@ namespace wsDnsClient.Services
 
                     // Setup event handlers to monitor state changes
                     MyAudioSessionEventsHandler eventHandler = new MyAudioSessionEventsHandler(session);
-                    eventHandler.OnSessionActive += OnSessionActived;
+                    eventHandler.OnSessionActive += OnSessionActivated;
                     eventHandler.OnSessionInactive += OnSessionDeactivated;
                     eventHandler.OnSessionHandlerDisposing += OnSessionDisposing;
 
@@ -196,7 +196,7 @@ namespace wsDnsClient.Services
                     {
                         // A session already active at device add raises no state change, so
                         // activation is reported here.
-                        OnSessionActived(session);
+                        OnSessionActivated(session);
                     }
                 }
             }
@@ -236,7 +236,7 @@ namespace wsDnsClient.Services
 
             // Setup event handlers to monitor state changes
             MyAudioSessionEventsHandler eventHandler = new MyAudioSessionEventsHandler(session);
-            eventHandler.OnSessionActive += OnSessionActived;
+            eventHandler.OnSessionActive += OnSessionActivated;
             eventHandler.OnSessionInactive += OnSessionDeactivated;
             eventHandler.OnSessionHandlerDisposing += OnSessionDisposing;
 
@@ -252,20 +252,20 @@ namespace wsDnsClient.Services
             {
                 // Same as on device add: a session created already active raises no state change
                 // of its own.
-                OnSessionActived(session);
+                OnSessionActivated(session);
             }
         }
 
         // Session is active
-        private void OnSessionActived(AudioSessionControl session)
+        private void OnSessionActivated(AudioSessionControl session)
         {
-            uint sessionID = 0;
+            uint processId = 0;
             string path = "";
             try
             {
-                sessionID = session.GetProcessID;
+                processId = session.GetProcessID;
                 
-                Process activeProcess = Process.GetProcessById((int)sessionID);
+                Process activeProcess = Process.GetProcessById((int)processId);
                 // MainModule can throw for processes this one may not inspect; the pid is still
                 // reported.
                 path = activeProcess.MainModule.FileName;
@@ -278,20 +278,20 @@ namespace wsDnsClient.Services
             {
                 // Raised from finally so subscribers always hear of the activation; if the lookup
                 // failed, path stays empty and the pid is 0 when GetProcessID itself threw.
-                OnActiveEvent?.Invoke(sessionID,path);
+                OnActiveEvent?.Invoke(processId,path);
             }
         }
 
         // Session is no longer active
         private void OnSessionDeactivated(AudioSessionControl session)
         {
-            uint sessionID = 0;
+            uint processId = 0;
             string path = "";
             try
             {
-                sessionID = session.GetProcessID;
+                processId = session.GetProcessID;
 
-                Process activeProcess = Process.GetProcessById((int)sessionID);
+                Process activeProcess = Process.GetProcessById((int)processId);
                 path = activeProcess.MainModule.FileName;
             }
             catch
@@ -300,7 +300,7 @@ namespace wsDnsClient.Services
             }
             finally
             {
-                OnInactiveEvent?.Invoke(sessionID,path);
+                OnInactiveEvent?.Invoke(processId,path);
             }
         }
 

@@ -22,24 +22,24 @@ namespace wsDnsClient.Services
         /// </summary>
         public bool SetSettings(string name, bool value)
         {
-            var bDefault = !value;
+            var previousValue = !value;
 
             try
             {
                 var result = mWSDnfServer.SetSettings(name, value);
-                if (result.StatusCode != 0)
+                if (result.StatusCode != (int)StatusCodes.Success)
                 {
                     // Server rejections are shown in a modal box, while exceptions only produce a
                     // toast.
                     MessageBox.Show(result.Error, "Web Shield", MessageBoxButton.OK, MessageBoxImage.Exclamation);
-                    return bDefault;
+                    return previousValue;
                 }
                 return value;
             }
             catch(Exception ex) 
             {
                 ToastNotification.RaiseError("Web Shield", ex.Message ?? "", 5);
-                return bDefault;
+                return previousValue;
             }
         }
 
@@ -52,7 +52,7 @@ namespace wsDnsClient.Services
             try
             {
                 var result = mWSDnfServer.SetSettings(name, value);
-                if (result.StatusCode != 0)
+                if (result.StatusCode != (int)StatusCodes.Success)
                 {
                     ToastNotification.RaiseError("Web Shield", result.Error, 5);
                     return false;

@@ -3,6 +3,7 @@ using System.Windows;
 using System.Windows.Input;
 using Common.Contract;
 using Common.Data;
+using LightInject;
 using wsDnsClient.Channel;
 using wsDnsClient.Models;
 using wsDnsClient.Services;
@@ -52,7 +53,7 @@ namespace wsDnsClient.ViewModels
         {
             // ChangePasswordViewModel is transient, so each dialog starts with blank password
             // fields.
-            var viewModel = App.Container.GetInstance(typeof(ChangePasswordViewModel)) as ChangePasswordViewModel;
+            var viewModel = App.Container.GetInstance<ChangePasswordViewModel>();
 
             var changePasswordWindow = new ChangePasswordWindow
             {
@@ -64,8 +65,6 @@ namespace wsDnsClient.ViewModels
             // unchanged.
             if (changePasswordWindow.ShowDialog() == true)
             {
-                var vm = changePasswordWindow.DataContext as ChangePasswordViewModel;
-
                 var mainViewModel = Application.Current.MainWindow.DataContext as DashBoardViewModel;
                 if(mainViewModel != null)
                 {
@@ -77,7 +76,7 @@ namespace wsDnsClient.ViewModels
                 {
                     // CurrentUser is only set for non-free subscriptions, so this line relies on
                     // that having happened.
-                    await mAccountService.ChangePassword(CurrentUser.Email, vm.CurrentPassword, vm.NewPassword);
+                    await mAccountService.ChangePassword(CurrentUser.Email, viewModel.CurrentPassword, viewModel.NewPassword);
                 }
                 finally
                 {

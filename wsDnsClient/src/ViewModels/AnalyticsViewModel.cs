@@ -16,9 +16,9 @@ namespace wsDnsClient.ViewModels
     {
         private readonly IWSDnfServer mWSDnfServer;
 
-        public AnalyticsViewModel(IWSDnfServer wSDnfServer)
+        public AnalyticsViewModel(IWSDnfServer wsDnfServer)
         {
-            mWSDnfServer = wSDnfServer;
+            mWSDnfServer = wsDnfServer;
             TabSelectionChangedCommand = new CustomCommand(TabSelectionChangedExecute);
         }
 
@@ -70,7 +70,7 @@ namespace wsDnsClient.ViewModels
             }
             catch (Exception ex)
             {
-                ToastNotification.RaiseError("Web Shield", $"{ex.Message}", 5);
+                ToastNotification.RaiseError("Web Shield", ex.Message, 5);
             }
         }
     }

@@ -201,11 +201,10 @@ namespace wsDnsClient.ViewModels
         {
             // A view model is resolved from the container each time the window opens, and
             // ShowDialog blocks until it is closed.
-            var activateVModel = App.Container.GetInstance(typeof(ActivateViewModel)) as ActivateViewModel;
             new ActivateWindow()
             {
                 Owner = Application.Current.MainWindow,
-                DataContext = activateVModel
+                DataContext = App.Container.GetInstance<ActivateViewModel>()
             }.ShowDialog();
 
         }
@@ -403,7 +402,7 @@ namespace wsDnsClient.ViewModels
         {
             // The account id comes from the last successful refresh; before one, it is null and
             // interpolates as an empty uid.
-            Process.Start($"https://store.example/subscriptions/webshield?uid={mAccountId}&pc={1}");
+            Process.Start($"https://store.example/subscriptions/webshield?uid={mAccountId}&pc=1");
         }
 
         /// <summary>
@@ -449,10 +448,9 @@ namespace wsDnsClient.ViewModels
             // thread.
             if (SubscriptionType == SubscriptionType.Trial || SubscriptionType == SubscriptionType.Standard)
             {
-                var isThreatUpdateAvailable = mWsDnfServer.IsThreatUpdateAvailable();
-                if (isThreatUpdateAvailable)
+                if (mWsDnfServer.IsThreatUpdateAvailable())
                 {
-                    ToastNotification.RaiseSuccess("Web Shield - Protection Update ", $"New protection update is available for your system. Please update your threat definitions immediately", 10);
+                    ToastNotification.RaiseSuccess("Web Shield - Protection Update ", "New protection update is available for your system. Please update your threat definitions immediately", 10);
                 }
             }
         }

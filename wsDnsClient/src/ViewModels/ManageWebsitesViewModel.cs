@@ -85,7 +85,7 @@ namespace wsDnsClient.ViewModels
         }
         #endregion
 
-        #region Commandss
+        #region Commands
         public ICommand AddCommand { get; }
         public CustomCommand SaveCommand { get; private set; }
         public ICommand NewWebsiteCommand { get; }
@@ -109,7 +109,7 @@ namespace wsDnsClient.ViewModels
             {
                 // A list that did not load cannot be saved, so it never overwrites the stored one.
                 mIsLoaded = false;
-                ToastNotification.RaiseError("Web Shield", $"{ex.Message}", 5);
+                ToastNotification.RaiseError("Web Shield", ex.Message, 5);
             }
         }
         private void CancelCommandExecute(object obj)

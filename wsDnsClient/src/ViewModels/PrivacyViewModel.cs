@@ -56,16 +56,16 @@ namespace wsDnsClient.ViewModels
                 RaisePropertyChanged(nameof(PhishingStatus));
             }
         }
-        private bool mPpornographyStatus;
+        private bool mPornographyStatus;
         public bool PornographyStatus
         {
             get
             {
-                return mPpornographyStatus;
+                return mPornographyStatus;
             }
             set
             {
-                mPpornographyStatus = value;
+                mPornographyStatus = value;
                 RaisePropertyChanged(nameof(PornographyStatus));
             }
         }

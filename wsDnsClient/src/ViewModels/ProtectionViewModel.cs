@@ -188,14 +188,14 @@ namespace wsDnsClient.ViewModels
         {
             // The bound toggle has already flipped ProtectionStatus, so its negation is the value
             // from before the click, restored on failure.
-            bool tempValue = !ProtectionStatus;
+            bool previousValue = !ProtectionStatus;
             try
             {
                 // ProtectionStatus now holds the requested state: true starts protection, false
                 // stops it.
                 ServiceResult serviceResult = ProtectionStatus ? await mWSDnfServerProxy.StartProtection() : await mWSDnfServerProxy.StopProtection();
-                // Only a non-null result with StatusCode 0 counts as success.
-                if (serviceResult != null && serviceResult.StatusCode == 0)
+                // Only a non-null result with a success status counts.
+                if (serviceResult != null && serviceResult.StatusCode == (int)StatusCodes.Success)
                 {
                     RaiseNotification();
                     SetShieldStatus();
@@ -205,13 +205,13 @@ namespace wsDnsClient.ViewModels
                 }
                 // A null result reaches this line and throws; the catch below then reverts the
                 // toggle.
-                ToastNotification.RaiseError("Web Shield", $"{serviceResult.Error}", 5);
-                ProtectionStatus = tempValue;
+                ToastNotification.RaiseError("Web Shield", serviceResult.Error, 5);
+                ProtectionStatus = previousValue;
             }
             catch (Exception ex)
             {
-                ToastNotification.RaiseError("Web Shield", $"{ex.Message}", 5);
-                ProtectionStatus = tempValue;
+                ToastNotification.RaiseError("Web Shield", ex.Message, 5);
+                ProtectionStatus = previousValue;
             }
         }
         private bool RefreshCommandCanExecute()
@@ -229,7 +229,7 @@ namespace wsDnsClient.ViewModels
             }
             catch (Exception ex)
             {
-                ToastNotification.RaiseError("Web Shield", $"{ex.Message}", 5);
+                ToastNotification.RaiseError("Web Shield", ex.Message, 5);
             }
         }
         private void RefreshRequestsCount()

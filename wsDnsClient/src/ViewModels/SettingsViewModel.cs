@@ -22,10 +22,10 @@ namespace wsDnsClient.ViewModels
         private bool mUpdateAvailable = false;
         private bool mUpdateInProgress = false;
 
-        public SettingsViewModel(ISettingsService settingsService, WSDnfClientCallback callback, IWSDnfServer wSDnfServer) : base(callback)
+        public SettingsViewModel(ISettingsService settingsService, WSDnfClientCallback callback, IWSDnfServer wsDnfServer) : base(callback)
         {
             mSettingsService = settingsService;
-            mWSDnfServer = wSDnfServer;
+            mWSDnfServer = wsDnfServer;
 
             AutoStartOnStartupCommand = new CustomCommand(AutoStartOnStartupExecute);
             HideOnCloseCommand = new CustomCommand(HideOnCloseExecute);
